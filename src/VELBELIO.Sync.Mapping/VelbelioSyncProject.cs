@@ -1,0 +1,9 @@
+namespace VELBELIO.Sync.Mapping
+{
+    /// <summary>
+    /// The project a sync belongs to.
+    /// </summary>
+    public class VelbelioSyncProject
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace WebServiceProxies
+{
+    /// <summary>
+    /// Where an upload goes.
+    /// </summary>
+    public enum Destination
+    {
+        Source
+    }
+}

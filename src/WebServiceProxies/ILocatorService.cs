@@ -1,0 +1,9 @@
+namespace WebServiceProxies
+{
+    /// <summary>
+    /// Locates the client's services.
+    /// </summary>
+    public interface ILocatorService
+    {
+    }
+}
