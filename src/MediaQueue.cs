@@ -22,6 +22,7 @@ namespace VELBELIO.Sync.Media
         private int nextQueue = 0;
         private List<OperatingPair> operatingPairs = new List<OperatingPair>();
         private Dictionary<Thread, CommandQueue> threadDict = new Dictionary<Thread, CommandQueue>();
+        private CountdownEvent threadsReady = new CountdownEvent(thread_Count);
 
         public MediaQueue()
         {
@@ -51,6 +52,10 @@ namespace VELBELIO.Sync.Media
             {
                 pair.thread.Start();
             }
+
+            // Dispose clears threadDict and disposes the token source, so wait until every handler
+            // has taken its queue and token from them.
+            threadsReady.Wait();
         }
 
         /// <summary>
@@ -63,6 +68,7 @@ namespace VELBELIO.Sync.Media
             try
             {
                 var ctoken = CancelationSource.Token;
+                threadsReady.Signal();
 
                 // A cancellation request ends the loop either through the wait itself or through
                 // the check that follows, and either way it reaches the catch below.

@@ -126,14 +126,14 @@ namespace VELBELIO.Sync.Media
                             // The optimized result may be the original file, which is why the
                             // finally block compares the two before deleting.
                             optimizedFileToUpload = VELBELIO.Shared.Controls.ImageProcessing.ImageUtils.GetOptimizedImageFile(imageFile, maxMediaFilesize, new System.Drawing.Size(maxWidth, maxHeight), imageQuality, false);
-                            FileTransferUploadAPI3 uploader = new FileTransferUploadAPI3();
-                            uploader.MimeType = MimeUtil.Instance.LookupMimeType(optimizedFileToUpload.Extension);
-                            uploader.LocalFilePath = optimizedFileToUpload.FullName;
-                            MediaSyncLog.AddLogEntry("Get upload authorization");
                             if (optimizedFileToUpload == null)
                             {
                                 throw new InvalidDataException("Media file \"" + mediaEntity.Path + "\" is invalid or corrupted");
                             }
+                            FileTransferUploadAPI3 uploader = new FileTransferUploadAPI3();
+                            uploader.MimeType = MimeUtil.Instance.LookupMimeType(optimizedFileToUpload.Extension);
+                            uploader.LocalFilePath = optimizedFileToUpload.FullName;
+                            MediaSyncLog.AddLogEntry("Get upload authorization");
                             if (uploader.GetAuthorization(Destination.Source, transferService))
                             {
                                 MediaSyncLog.AddLogEntry(string.Format("Uploading to DocFileID: {0}", uploader.ImageAMTGuid));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 using Microsoft.Practices.SmartClient.Library.Commands;
@@ -84,6 +85,32 @@ namespace VELBELIO.Sync.Media.Tests
             queue.AddCommandToQueue(command);
 
             Assert.False(SpinWait.SpinUntil(() => command.Executed > 0, 200));
+        }
+
+        [Fact]
+        public void DisposeRightAfterConstructionRunsOrCancelsEveryCommand()
+        {
+            // Many callers at once delay the workers, so Dispose comes before some of them have
+            // looked up their queue; each worker must still find it and clear it.
+            var commands = new ConcurrentBag<GatedCommand>();
+            var callers = Enumerable.Range(0, 16).Select(caller => new Thread(() =>
+            {
+                for (var index = 0; index < 100; index++)
+                {
+                    var queue = new MediaQueue();
+                    for (var added = 0; added < 10; added++)
+                    {
+                        var command = new GatedCommand();
+                        commands.Add(command);
+                        queue.AddCommandToQueue(command);
+                    }
+                    queue.Dispose();
+                }
+            })).ToList();
+            callers.ForEach(caller => caller.Start());
+            callers.ForEach(caller => caller.Join());
+
+            Assert.True(SpinWait.SpinUntil(() => commands.All(command => command.Executed + command.Cancelled == 1), timeout));
         }
     }
 }

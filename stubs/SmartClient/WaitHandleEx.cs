@@ -26,7 +26,7 @@ namespace Microsoft.Practices.SmartClient.Library
             {
                 wait.Unregister(null);
                 registration.Dispose();
-            });
+            }, TaskContinuationOptions.ExecuteSynchronously);
             return completion.Task;
         }
     }
