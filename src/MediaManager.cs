@@ -49,12 +49,11 @@ namespace VELBELIO.Sync.Media
         }
 
    		/// <summary>
-   		/// Returns null when the media store is absent, because the cast is applied to a null
-   		/// result.
+   		/// Returns null when the media store is absent.
    		/// </summary>
    		public MediaEntity GetMediaItemsToRetry(long mediaID)
         {
-            return (MediaEntity)(_dataProvider.SyncMediaProvider?.GetMediaItemsToRetry(mediaID));
+            return _dataProvider.SyncMediaProvider?.GetMediaItemsToRetry(mediaID);
         }
 
         public void UpdateMedia(MediaEntity mediaEntity)
@@ -80,12 +79,12 @@ namespace VELBELIO.Sync.Media
 
         public MediaEntity GetMediaById(long Id)
         {
-            return (MediaEntity)(_dataProvider.SyncMediaProvider?.GetMediaById(Id));
+            return _dataProvider.SyncMediaProvider?.GetMediaById(Id);
         }
 
         private MediaEntity InsertMedia(string path, MediaStatus state, string downloadUrl, Guid? amtId, long? velbelioMediaId, Guid? userDocStoreFileId, Endpoint endpoint)
         {
-            return (MediaEntity)(_dataProvider.SyncMediaProvider?.InsertMedia(path, state, downloadUrl, amtId, velbelioMediaId, userDocStoreFileId, endpoint));
+            return _dataProvider.SyncMediaProvider?.InsertMedia(path, state, downloadUrl, amtId, velbelioMediaId, userDocStoreFileId, endpoint);
         }
 
         public long CountMediaItemsInProcess()
